@@ -64,14 +64,10 @@ namespace KactusComClient {
                     return result;
                 }
             } catch (TimeoutException e) {
-                // Verifica el tiempo de espera
+                // Verifica el tiempo de espera. The server may already have applied the delta, so
+                // the channel is rebuilt for the next call but this one is not sent again.
                 this.InicializaServer();
-                object result = this.com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (result == null) {
-                    return System.DBNull.Value;
-                } else {
-                    return result;
-                }
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
             } catch (Exception e) {
                 throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + e.Message);
             }
@@ -390,13 +386,10 @@ namespace KactusComClient {
 			        pDataOUT = pDataOUT_;
 			        return retorno;
                 } catch (TimeoutException e) {
-                    // Verifica el tiempo de espera
+                    // Verifica el tiempo de espera. The server may already have run the statement, so
+                    // the channel is rebuilt for the next call but this one is not sent again.
                     this.InicializaServer();
-                    object[] pData = (object[])pDataIN;
-			        object[] pDataOUT_;
-                    int retorno = this.com.EjecutarSQL(pData, out pDataOUT_, out pStError);
-			        pDataOUT = pDataOUT_;
-			        return retorno;
+                    throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
                 } catch (Exception e) {
                     throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + e.Message);
                 }

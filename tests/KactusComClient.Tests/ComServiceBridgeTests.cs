@@ -180,8 +180,15 @@ namespace KactusComClient.Tests {
             this.Restart();
             object param = DBNull.Value;
             Assert.Equal("1;Ana", Read(reader, "Reconexion", -1, ref param, out recsOut));
+            // A timed-out update or statement is not sent again, but the next call finds the
+            // channel rebuilt and the login replayed.
+            string inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+            Assert.Equal("System.TimeoutException" + inactividad, Assert.Throws<COMException>(() => Apply(writer, "Reconexion", "2;Luis", out errorCount)).Message);
             Assert.Equal(DBNull.Value, Apply(writer, "Reconexion", "2;Luis", out errorCount));
+            Assert.Equal("System.TimeoutException  " + inactividad, Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            param = DBNull.Value;
+            Assert.Equal("1;Ana\n2;Luis", Read(reader, "Reconexion", -1, ref param, out recsOut));
             param = DBNull.Value;
             COMException e = Assert.Throws<COMException>(() => Read(refused, "Reconexion", -1, ref param, out recsOut));
             Assert.Equal("Usuario o clave no válidos", e.Message);
