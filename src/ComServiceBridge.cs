@@ -33,8 +33,9 @@ namespace KactusComClient {
         }
         /// <summary>
         /// Rebuilds the channel from the stored valueA and valueB, then replays the last login
-        /// data. A login result of 1 is raised as a COMException carrying the service's error text.
-        /// Any other result lets the caller's retry go ahead.
+        /// data. A login result of 1, which a login that fails to reach the service also gives, is
+        /// raised as a COMException carrying the error text. Any other result lets the caller's
+        /// retry go ahead.
         /// </summary>
         private void InicializaServer() {
             this.Set_Appserver(this.g_valueA, this.g_valueB);
@@ -211,11 +212,14 @@ namespace KactusComClient {
 
         /// <summary>
         /// The two values are kept so that InicializaServer can build an identical channel after a
-        /// drop.
+        /// drop. The channel it replaces is aborted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB) {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (this.com != null) {
+                ((IClientChannel)this.com).Abort();
+            }
             this.com = new ServiceWrapper<IKactusWcfService>(valueA, valueB).Channel;
         }
 
@@ -237,12 +241,12 @@ namespace KactusComClient {
             } catch (CommunicationException e) {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             } catch (TimeoutException e) {
                 // Verifica el tiempo de espera
                 p_data_out = 0;
                 p_txtError = (e.Message);
-                return 0;
+                return 1;
             } catch (Exception e) {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
             }
