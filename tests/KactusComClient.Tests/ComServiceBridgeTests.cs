@@ -13,6 +13,7 @@ namespace KactusComClient.Tests {
     /// a COM client would: Set_Appserver, then ProgramLogin.
     /// </summary>
     public class ComServiceBridgeTests : IDisposable {
+        const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         readonly int port;
         ServiceHost host;
 
@@ -182,10 +183,9 @@ namespace KactusComClient.Tests {
             Assert.Equal("1;Ana", Read(reader, "Reconexion", -1, ref param, out recsOut));
             // A timed-out update or statement is not sent again, but the next call finds the
             // channel rebuilt and the login replayed.
-            string inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-            Assert.Equal("System.TimeoutException" + inactividad, Assert.Throws<COMException>(() => Apply(writer, "Reconexion", "2;Luis", out errorCount)).Message);
+            Assert.Equal("System.TimeoutException" + Inactividad, Assert.Throws<COMException>(() => Apply(writer, "Reconexion", "2;Luis", out errorCount)).Message);
             Assert.Equal(DBNull.Value, Apply(writer, "Reconexion", "2;Luis", out errorCount));
-            Assert.Equal("System.TimeoutException  " + inactividad, Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
+            Assert.Equal("System.TimeoutException  " + Inactividad, Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error)).Message);
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
             param = DBNull.Value;
             Assert.Equal("1;Ana\n2;Luis", Read(reader, "Reconexion", -1, ref param, out recsOut));
@@ -201,9 +201,8 @@ namespace KactusComClient.Tests {
             Assert.Equal("Sesión no iniciada", Assert.Throws<COMException>(() => anonymous.BuscarFechaServidor()).Message);
             ComServiceBridge date = this.Login(), names = this.Login();
             this.Restart();
-            string inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
-            Assert.Equal("System.TimeoutException  " + inactividad, Assert.Throws<COMException>(() => date.BuscarFechaServidor()).Message);
-            Assert.Equal("System.TimeoutException" + inactividad, Assert.Throws<COMException>(() => names.AS_GetProviderNames()).Message);
+            Assert.Equal("System.TimeoutException  " + Inactividad, Assert.Throws<COMException>(() => date.BuscarFechaServidor()).Message);
+            Assert.Equal("System.TimeoutException" + Inactividad, Assert.Throws<COMException>(() => names.AS_GetProviderNames()).Message);
         }
 
         [Fact]
