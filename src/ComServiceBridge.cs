@@ -26,19 +26,19 @@ namespace KactusComClient {
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public ComServiceBridge() {
         }
         /// <summary>
-        /// Rebuilds the channel from the stored valueA and valueB, then replays the last login
+        /// Rebuilds the channel from the stored host and port, then replays the last login
         /// data. A login result of 1, which a login that fails to reach the service also gives, is
         /// raised as a COMException carrying the error text. Any other result lets the caller's
         /// retry go ahead.
         /// </summary>
         private void InicializaServer() {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_host, this.g_port);
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1) {
                 throw new COMException(this.g_Txterror);
             }
@@ -214,13 +214,13 @@ namespace KactusComClient {
         /// The two values are kept so that InicializaServer can build an identical channel after a
         /// drop. The channel it replaces is aborted.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB) {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+        public void Set_Appserver(string host, string port) {
+            this.g_host = host;
+            this.g_port = port;
             if (this.com != null) {
                 ((IClientChannel)this.com).Abort();
             }
-            this.com = new ServiceWrapper<IKactusWcfService>(valueA, valueB).Channel;
+            this.com = new ServiceWrapper<IKactusWcfService>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e) {
@@ -419,7 +419,7 @@ namespace KactusComClient {
     [ComVisible(true)]
     [Guid("7535F5BF-A74A-4127-9247-C757FB5EA827")]
     public interface IComServiceBridge {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
