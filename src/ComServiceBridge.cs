@@ -245,7 +245,7 @@ namespace KactusComClient {
             } catch (TimeoutException e) {
                 // Verifica el tiempo de espera
                 p_data_out = 0;
-                p_txtError = (e.Message);
+                p_txtError = e.Message;
                 return 1;
             } catch (Exception e) {
                 throw new System.Runtime.InteropServices.COMException(e.Message);
@@ -340,8 +340,7 @@ namespace KactusComClient {
             {
                 try {
                     object[] pData = (object[])pDataIN;
-                    int retorno = this.com.GenerarRMT(pData);
-                    return retorno;
+                    return this.com.GenerarRMT(pData);
                 } catch (FaultException e) {
                     throw new System.Runtime.InteropServices.COMException(e.Message);
                 } catch (CommunicationException e) {
